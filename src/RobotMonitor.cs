@@ -199,9 +199,9 @@ public class RobotMonitor: MonoBehaviour {
             ActiveSet.Parts.Add(Instantiate(ValidParts[Random.Range(0, ValidParts.Count)],PartsBox.position,PartsBox.rotation));   
             // A part with a child DragAndDropPart adds that child too, so it must also be attached
             // before racing.
-            if(ActiveSet.Parts[i].GetComponentsInChildren<DragAndDropPart>().Length> 1)
+            if(ActiveSet.Parts[ActiveSet.Parts.Count - 1].GetComponentsInChildren<DragAndDropPart>().Length> 1)
             {
-                ActiveSet.Parts.Add(ActiveSet.Parts[i].GetComponentsInChildren<DragAndDropPart>()[1]);  
+                ActiveSet.Parts.Add(ActiveSet.Parts[ActiveSet.Parts.Count - 1].GetComponentsInChildren<DragAndDropPart>()[1]);  
             }
         }
         // Random.Range(1,2) is always 1, so exactly one head part is added.
