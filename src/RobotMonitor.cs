@@ -136,6 +136,10 @@ public class RobotMonitor: MonoBehaviour {
             GiveUp();
             return;
         }
+        if(state == GameState.Interim)
+        {
+            return;
+        }
         bool isFinished = true;
         foreach (DragAndDropPart item in ActiveSet.Parts)
         {

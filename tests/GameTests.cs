@@ -127,6 +127,7 @@ public class GameTests
         Monitor.ValidParts.RemoveAt(0);
         Workshop.Play("click Race");
         Assert.Equal(RobotMonitor.GameState.Interim, Monitor.state);
+        Workshop.Play("click Race");
         Workshop.Play("wait 5");
         Assert.Equal("Completed Robots: 1", Monitor.ScoreText.text);
         // With the leg as the only valid part: 2 to 5 legs, each with its foot, and a head.
